@@ -145,6 +145,8 @@ namespace EgBM
 
                 IsInitEndFlag = true;
 
+                // AutoRunなら EM_START と同じく動作を開始する（コマンドスレッドが受け取る）
+                if (EGS.AutoRun) { EGS.fnExecuteOn(); }
             }
             catch (Exception ex)
             {
@@ -193,7 +195,7 @@ namespace EgBM
         /// </summary>
         public void LogLevelReset()
         {
-            EGS.LogLevel = (ushort)EGS.GetPropertyOne(egTagDataType.UINT16, "LogLevel", (ushort)7, 0);
+            EGS.LogLevel = (ushort)EGS.GetPropertyOne(egTagDataType.TAG_UINT16, "LogLevel", (ushort)7, 0);
             EGS.logSave.ResetLevelFilter(EGS.LogLevel);
             EGS.PrintLog((ushort)LogLevel.DEBUG, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName(CommonFunc.PROJECTPATH) + ",Line:" + CommonFunc.GetLine(202) + ",LogLevelReset,LogLevel:" + EGS.LogLevel);
         }
@@ -994,7 +996,7 @@ namespace EgBM
                             EGS.PrintLog((ushort)LogLevel.ERROR, uinSettingErr_Movie, "ERR", "[設定エラー] Cam.Mode設定が正しくありません。");
                             break;
                         case (uint)ErrBitID.SAVE_PATH_ERR:
-                            EGS.PrintLog((ushort)LogLevel.ERROR, uinSettingErr_Img, "ERR", "[設定エラー] Movie.Folderが設定されていません。");
+                            EGS.PrintLog((ushort)LogLevel.ERROR, uinSettingErr_Movie, "ERR", "[設定エラー] Movie.Folderが設定されていません。");
                             break;
                         default:
                             break;
@@ -1693,7 +1695,7 @@ namespace EgBM
                     // Cam_Instance is 1-based, and the OpenCV device index is 0-based, so instance
                     // 1 opens device 0.
                     videoCap = new VideoCapture(inCamIns - 1);
-                    videoCap.Set(CaptureProperty.Mode, 0);
+                    videoCap.Set(VideoCaptureProperties.Mode, 0);
                 }
 
                 EGS.PrintLog((ushort)LogLevel.INFO, LogSave.Function_StartEnd, "INFO", "カメラから画像データ取得を開始します。");
@@ -1833,7 +1835,7 @@ namespace EgBM
                 else
                 {
                     videoCap = new VideoCapture(inCamIns - 1);
-                    videoCap.Set(CaptureProperty.Mode, 0);
+                    videoCap.Set(VideoCaptureProperties.Mode, 0);
                 }
 
                 // A failed open is only written to the console. The reads that follow then return
