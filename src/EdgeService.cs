@@ -1202,8 +1202,8 @@ namespace EgBM
             }
 
             // Each '%' is doubled before the text goes to the runtime's syslog call, which
-            // presumably reads '%' as a format marker. The fallback below then formats this
-            // doubled text with String.Format, so '%' appears twice in the local log.
+            // presumably reads '%' as a format marker. The fallback below formats the original
+            // text, so '%' appears once in the local log.
             String stRequestMess = stFormatMess.Replace("%", "%%");
 
             try
@@ -1218,7 +1218,7 @@ namespace EgBM
                 // here inside the catch, and that exception is not caught by this method.
                 String stMess = String.Format("{0},{1},{2}", GetServiceName()
                                 , stMode
-                                , String.Format(stRequestMess, args));
+                                , String.Format(stFormatMess, args));
 
                 logSave.LogOutput(uiLevel, ulErrCode, stMess);
 

@@ -25,21 +25,21 @@ namespace EgBM
             try
             {
                 // All or nothing: a batch that does not fit is refused whole, so a partial batch
-                // is never queued. The free-space check runs outside the lock.
-                if (fnGetFreeSize_MemBuff() >= pushdata.Length)
+                // is never queued. The free-space check runs under the same lock.
+                lock (queue)
                 {
-                    lock (queue)
+                    if (fnGetFreeSize_MemBuff() >= pushdata.Length)
                     {
                         for (int i = 0; i < pushdata.Length; i++)
                         {
                             queue.Enqueue(pushdata[i]);
                         }
+                        return true;
                     }
-                    return true;
-                }
-                else
-                {
-                    return false;
+                    else
+                    {
+                        return false;
+                    }
                 }
             }
             catch
@@ -123,7 +123,10 @@ namespace EgBM
         }
         public void Clear()
         {
-            queue.Clear();
+            lock (queue)
+            {
+                queue.Clear();
+            }
         }
     }
 }

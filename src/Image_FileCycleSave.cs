@@ -32,7 +32,7 @@ namespace EgBM
             stFileBaseName = "";
             stFileNameTimeFormat = "yyMMddHHmmss";
             stFileTailName = "_1";
-            stFileFormat = "mpeg";
+            stFileFormat = "jpeg";
         }
         /// <summary>
         /// The finalizer only clears state and the buffer; it writes nothing out.

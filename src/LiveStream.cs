@@ -162,7 +162,7 @@ namespace EgBM
 
                             response.StatusCode = 200;
                             byte[] dataresponse = System.Text.Encoding.UTF8.GetBytes(Response);
-                            response.OutputStream.WriteAsync(dataresponse, 0, dataresponse.Length);
+                            response.OutputStream.Write(dataresponse, 0, dataresponse.Length);
                             response.Close();
                         }
                     }
@@ -189,7 +189,7 @@ namespace EgBM
                     }
 
                     response.StatusCode = 200;
-                    response.OutputStream.WriteAsync(dataresponse.ToArray(), 0, (int)dataresponse.Length);
+                    response.OutputStream.Write(dataresponse.ToArray(), 0, (int)dataresponse.Length);
                     response.Close();
                 }
                 catch (Exception ex)

@@ -184,8 +184,11 @@ namespace EgBM
                         boWriteNow = true;
                     }
 
-                    // A failed write is not reported; 0 is still returned.
-                    WriteLog(szLogFilePath, uiLevel, ulErrCode, szMsg);
+                    // A failed write is reported as 3, like an exception.
+                    if (!WriteLog(szLogFilePath, uiLevel, ulErrCode, szMsg))
+                    {
+                        return 3;
+                    }
 
                     return 0;
                 }

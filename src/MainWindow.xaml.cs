@@ -34,6 +34,10 @@ namespace EgBM
         private int inOffSetCnt_Movie = 0;
         private double doMovieFPS = 0;
         private uint uinSettingErr_Movie = 0;       // 動画設定エラー
+        // Save and live modes that the last Execute rise ran with, so that the fall stops the
+        // same parts even when the settings changed in between.
+        private ushort usRiseSaveMode = 0;
+        private ushort usRiseLiveMode = 0;
 
         public int inShutterTaskCnt_Movie = 0;
         //
@@ -75,7 +79,6 @@ namespace EgBM
 
         public Image_FileCycleSave ImageFCS_Cycle = new Image_FileCycleSave();
         public Image_FileCycleSave ImageFCS_Trigger = new Image_FileCycleSave();
-        ImageData imagedata = new ImageData();
         public RINGbuf Image_FrameBuff = new RINGbuf();
 
         private OpenCvSharp.Mat img = new OpenCvSharp.Mat();
@@ -654,6 +657,8 @@ namespace EgBM
                 //動作モードチェック
                 if (fnCheckRun() == false)
                 { return; }
+                usRiseSaveMode = EGS.SaveMode;
+                usRiseLiveMode = EGS.LiveMode;
 
                 if (EGS.SaveMode != (uint)RunMode.OFF)
                 { fnExecute_RiseSave(); }
@@ -691,13 +696,9 @@ namespace EgBM
 
                 EGS.ExecuteDownCnt++;
 
-                //動作モードチェック
-                if (fnCheckRun() == false)
-                { return; }
-
-                if (EGS.SaveMode != (uint)RunMode.OFF)
+                if (usRiseSaveMode != (uint)RunMode.OFF)
                 { fnExecute_FallSave(); }
-                if (EGS.LiveMode != (uint)RunMode.OFF)
+                if (usRiseLiveMode != (uint)RunMode.OFF)
                 { fnExecute_FallLive(); }
 
                 EGS.ServiceIndBusy = false;
@@ -731,9 +732,9 @@ namespace EgBM
         /// </summary>
         private void fnExecute_FallSave()
         {
-            if (EGS.SaveMode == (uint)RunMode.MOVIEMODE)
+            if (usRiseSaveMode == (uint)RunMode.MOVIEMODE)
             { fnMovExecute_Fall(); }
-            else if (EGS.SaveMode == (uint)RunMode.IMAGEMODE)
+            else if (usRiseSaveMode == (uint)RunMode.IMAGEMODE)
             { fnImgExecute_Fall(); }
         }
 
@@ -769,7 +770,7 @@ namespace EgBM
             {
                 EGS.PrintLog((ushort)LogLevel.TotalDebug, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName(CommonFunc.PROJECTPATH) + ",Line:" + CommonFunc.GetLine(714) + ",fnExecute_FallLive開始");
 
-                if (EGS.LiveMode == (uint)RunMode.VIDEOMODE)
+                if (usRiseLiveMode == (uint)RunMode.VIDEOMODE)
                 {
                     Live.StopHttpServer();
                 }
@@ -886,7 +887,7 @@ namespace EgBM
             }
 
             //Move Folder
-            if (EGS.Movie_Folder.Length == 0)
+            if (string.IsNullOrEmpty(EGS.Movie_Folder))
             {
                 return (uint)ErrBitID.SAVE_PATH_ERR;
             }
@@ -933,7 +934,7 @@ namespace EgBM
                 return (uint)ErrBitID.CAM_MODE_ERR;
             }
             //Img Folder
-            if (EGS.Image_Folder.Length == 0)
+            if (string.IsNullOrEmpty(EGS.Image_Folder))
             {
                 return (uint)ErrBitID.SAVE_PATH_ERR;
             }
@@ -1231,9 +1232,9 @@ namespace EgBM
             {
                 EGS.PrintLog((ushort)LogLevel.TotalDebug, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName(CommonFunc.PROJECTPATH) + ",Line:" + CommonFunc.GetLine(1124) + ",fnImgExecute_Down開始");
                 // タイマー停止
-                timer.Stop();
+                timer?.Stop();
                 // タイマーの破棄
-                timer.Dispose();
+                timer?.Dispose();
                 timer = null;
 
                 // 静止画用IRingBufferを削除する
@@ -1503,6 +1504,7 @@ namespace EgBM
                 // シャッター処理実行カウント
                 Interlocked.Increment(ref inShutterTaskCnt_Image);
                 EGS.PrintLog((ushort)LogLevel.TotalDebug, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName(CommonFunc.PROJECTPATH) + ",Line:" + CommonFunc.GetLine(1363) + ",thImageShutter開始,ShutterTaskCnt_Image:" + inShutterTaskCnt_Image);
+                ImageData imagedata = new ImageData();
 
                 if (boShutterFlg)//タイマー起動中
                 {
@@ -1515,7 +1517,7 @@ namespace EgBM
                         }
                     }
 
-                    // imagedata is a single shared instance that several tasks may fill at once.
+                    // imagedata belongs to this task, so concurrent tasks cannot overwrite it.
                     // Only the clone is pushed into the ring buffer.
                     imagedata.img = mat;
                     imagedata.dt = DateTime.Now;

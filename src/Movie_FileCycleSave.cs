@@ -17,8 +17,8 @@ namespace EgBM
         private VideoWriter fsVideo;
         private bool boThreadActive;
         /// <summary>
-        /// Set true for the whole of fnWriteData so fnFileCycleSave_Stop can wait for it. If
-        /// fnWriteData throws, the catch does not reset it, so a later Stop would wait forever.
+        /// Set true for the whole of fnWriteData so fnFileCycleSave_Stop can wait for it. The
+        /// catch resets it too, so a failed write does not hold Stop.
         /// </summary>
         public  bool boWriteNow;
 
@@ -40,7 +40,7 @@ namespace EgBM
         public bool EnableTimestamp = true;
         /// <summary>
         /// Serialises fnWriteData calls so only one of them opens, writes or releases fsVideo at a
-        /// time. Stop does not take this lock.
+        /// time. Stop takes it too before it releases fsVideo and clears the buffer.
         /// </summary>
         private object LockTest = new object();
 
@@ -114,16 +114,19 @@ namespace EgBM
                     while (boWriteNow)
                         System.Threading.Thread.Sleep(10);              //スレッド動作用保存処理のストップwhileで止まるのを待つ
 
-                    if (fsVideo != null)
+                    lock (LockTest)
                     {
-                        fsVideo.Release();
-                        fsVideo.Dispose();
-                        fsVideo = null;
-                        // Resetting the count makes the next file's overlay start at 0.
-                        inWriteCnt = 0;
-                    }
+                        if (fsVideo != null)
+                        {
+                            fsVideo.Release();
+                            fsVideo.Dispose();
+                            fsVideo = null;
+                            // Resetting the count makes the next file's overlay start at 0.
+                            inWriteCnt = 0;
+                        }
 
-                    SnapShotBuff.Clear();
+                        SnapShotBuff.Clear();
+                    }
                 }
 
                 EGS.PrintLog(16/*DBG*/, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + $",Line:" + CommonFunc.GetLine(128) + ",fnFileCycleSave_Stop終了");
@@ -295,16 +298,16 @@ namespace EgBM
                                 if (boMode)
                                 {
                                     // Reserves room for the uncompressed estimate
-                                    // width×height×3×frames, multiplied in int. Example:
-                                    // 640×480×3×300 is 276,480,000. Larger products overflow.
-                                    fnFolderMalloc(inWidth * inHeight * 3 * inWriteNum);
+                                    // width×height×3×frames, multiplied in long. Example:
+                                    // 640×480×3×300 is 276,480,000.
+                                    fnFolderMalloc((long)inWidth * inHeight * 3 * inWriteNum);
                                 }
                                 else
                                 {
-                                    // The int product width×height×3×inMaxMovieLength is worked
+                                    // The long product width×height×3×inMaxMovieLength is worked
                                     // out before it is converted to double for doFPS. Example:
                                     // 640×480×3×10×30 is 276,480,000 bytes.
-                                    fnFolderMalloc((long)(inWidth * inHeight * 3 * inMaxMovieLength * doFPS));
+                                    fnFolderMalloc((long)((long)inWidth * inHeight * 3 * inMaxMovieLength * doFPS));
                                 }
 
                                 stFileName = fnCreateFileName();
@@ -359,6 +362,7 @@ namespace EgBM
             }
             catch (Exception ex)
             {
+                boWriteNow = false;
                 EGS.PrintLog(4 /*ERR*/, LogSave.TryCatch_Err, "ERR", stFileType + " - " + "i=[{0}],inWriteNum=[{1}]", i.ToString(), inWriteNum.ToString());
                 EGS.PrintLog(4/*ERR*/, LogSave.TryCatch_Err, "ERR", stFileType + " - ファイル名:" + CommonFunc.GetFileName() + $",Line:" + CommonFunc.GetLine(387) + ",Try-catch,関数名:" + nameof(fnWriteData) + ",メッセージ内容:" + ex.Message);
             }

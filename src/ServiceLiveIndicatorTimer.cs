@@ -36,7 +36,10 @@ namespace EgBM
             finally
             {
                 // タイマーが停止した際に再度タイマー実行
-                timer.Start();
+                lock (RefleshLock)
+                {
+                    if (IsStartF) { timer.Start(); }
+                }
             }
         }
 

@@ -67,6 +67,14 @@ namespace EgBM.Tests
             {
                 Assert.Equal(3, capture.FrameCount);
             }
+
+            // 1920x1080x3 bytes for 400 frames is past int's range; room is still made for it.
+            saver.inWidth = 1920;
+            saver.inHeight = 1080;
+            Assert.True(saver.SnapShotBuff.fnPushMemBuff(new object[] { new Mat(1080, 1920, MatType.CV_8UC3, Scalar.All(0)) }));
+            saver.fnWriteData(400, true);
+            Assert.False(File.Exists(folder + "b_old.avi"));
+            Assert.False(File.Exists(clip));
         }
     }
 
@@ -85,7 +93,6 @@ namespace EgBM.Tests
                 stFileBaseName = "img_",
                 stFileNameTimeFormat = "yyyyMMddHHmmssfff",
                 stFileTailName = "_Cam1",
-                stFileFormat = "jpeg",
                 inFolderCapacity = 1,
                 inWidth = 64,
                 inHeight = 48,
