@@ -1517,11 +1517,11 @@ namespace EgBM
                         }
                     }
 
-                    // imagedata belongs to this task, so concurrent tasks cannot overwrite it.
-                    // Only the clone is pushed into the ring buffer.
+                    // imagedata belongs to this task, so concurrent tasks cannot overwrite it and it
+                    // goes into the ring buffer as it is.
                     imagedata.img = mat;
                     imagedata.dt = DateTime.Now;
-                    Image_FrameBuff.fnPokeMemBuff(imagedata.Clone());
+                    Image_FrameBuff.fnPokeMemBuff(imagedata);
                     if (inImage_Mode == (int)RecordMode.CYCLE || inImage_Mode == (int)RecordMode.CYCLE_TRG)
                     {
                         Image_fnSnapShot(ImageFCS_Cycle, 1);
@@ -1571,7 +1571,7 @@ namespace EgBM
 
                             imagedata.img = mat;
                             imagedata.dt = DateTime.Now;
-                            Image_FrameBuff.fnPokeMemBuff(imagedata.Clone());
+                            Image_FrameBuff.fnPokeMemBuff(imagedata);
                             if (inOffSetCnt_Image == inImage_TriggerOffset)
                             {
                                 // オフセットが規定回数分カウントした場合、録画を開始し、ファイル出力する           
