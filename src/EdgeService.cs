@@ -824,7 +824,7 @@ namespace EgBM
 
                     if (iRet != 0)        //OP_SUCCESS
                     {
-                        PrintLog(4, LogSave.INFO, "ERR", string.Format("'{0}': TagReadString Error[{1}].", TagName, iRet));
+                        PrintLog(LogSave.ERR, LogSave.INFO, "ERR", string.Format("'{0}': TagReadString Error[{1}].", TagName, iRet));
                     }
                     else
                     {
@@ -833,14 +833,14 @@ namespace EgBM
                 }
                 else
                 {
-                    PrintLog(8, LogSave.INFO, "DBG", string.Format("'{0}': Not Defined XML.", TagName));
+                    PrintLog(LogSave.DBG1, LogSave.INFO, "DBG", string.Format("'{0}': Not Defined XML.", TagName));
                 }
 
                 return false;
             }
             catch (Exception e)
             {
-                PrintLog(4, LogSave.TryCatch_Err, "ERR", "FATAL ERROR : {0}", MethodBase.GetCurrentMethod().Name + " : " + e.Message);
+                PrintLog(LogSave.ERR, LogSave.TryCatch_Err, "ERR", "FATAL ERROR : {0}", MethodBase.GetCurrentMethod().Name + " : " + e.Message);
                 return false;
             }
         }
@@ -885,7 +885,7 @@ namespace EgBM
                         iRet = EGAPI.EgTagRead(UserKeyArea, ref objValue, false);
                         if (iRet != 0)
                         {
-                            PrintLog(8, LogSave.INFO, "DBG", string.Format("'{0}': Not Defined XML.", UserKeyArea));
+                            PrintLog(LogSave.DBG1, LogSave.INFO, "DBG", string.Format("'{0}': Not Defined XML.", UserKeyArea));
                             return RValue;
                         }
                         break;
@@ -940,17 +940,17 @@ namespace EgBM
                 }
                 if (Type == RTedge.EGDEFINE.egTagDataType.TAG_STRING)
                 {
-                    PrintLog(16, LogSave.INFO, "DBG", string.Format("'{0}': {1}", UserKeyArea, strValue));
+                    PrintLog(LogSave.DBG2, LogSave.INFO, "DBG", string.Format("'{0}': {1}", UserKeyArea, strValue));
                 }
                 else
                 {
-                    PrintLog(16, LogSave.INFO, "DBG", string.Format("'{0}': {1}", UserKeyArea, objValue));
+                    PrintLog(LogSave.DBG2, LogSave.INFO, "DBG", string.Format("'{0}': {1}", UserKeyArea, objValue));
                 }
                 return RValue;
             }
             catch (Exception e)
             {
-                PrintLog(4, LogSave.TryCatch_Err, "ERR", "FATAL ERROR : {0}", MethodBase.GetCurrentMethod().Name + " : " + e.Message);
+                PrintLog(LogSave.ERR, LogSave.TryCatch_Err, "ERR", "FATAL ERROR : {0}", MethodBase.GetCurrentMethod().Name + " : " + e.Message);
                 return RValue;
             }
         }
@@ -1148,7 +1148,7 @@ namespace EgBM
                 // writes go through the uninitialised API.
                 if (EGAPI.EgInit(CONFIG) != 0)
                 {
-                    PrintLog(4, LogSave.API_Err, "ERR", "Failed to initialize. Please check the environment.");
+                    PrintLog(LogSave.ERR, LogSave.API_Err, "ERR", "Failed to initialize. Please check the environment.");
 
                 }
                 // サービスリアルネームが指定されていたら取得（無くても動く）
@@ -1161,7 +1161,7 @@ namespace EgBM
             }
             catch (Exception e)
             {
-                PrintLog(2, LogSave.TryCatch_Err, "ERR", "FATAL ERROR : {0}", MethodBase.GetCurrentMethod().Name + " : " + e.Message);
+                PrintLog(LogSave.CRT, LogSave.TryCatch_Err, "ERR", "FATAL ERROR : {0}", MethodBase.GetCurrentMethod().Name + " : " + e.Message);
                 return -1;
             }
 
@@ -1238,14 +1238,14 @@ namespace EgBM
             {
                 ServiceIndRun = true;
                 ExecuteFlag = TRUE;    //true:
-                PrintLog(8, LogSave.INFO, "DBG", "fnExecuteOn IN ExecuteFlag  : {0}", ExecuteFlag.ToString());
+                PrintLog(LogSave.DBG1, LogSave.INFO, "DBG", "fnExecuteOn IN ExecuteFlag  : {0}", ExecuteFlag.ToString());
 
                  // Release adds one count per call. If commands arrive faster than the worker
                  // waits, the count can build up or reach the semaphore's maximum, depending on
                  // how SemExecute was created.
                  _Main.SemExecute.Release();
 
-                 PrintLog(8, LogSave.INFO, "DBG", "fnExecuteOn OUT ExecuteFlag : {0}", ExecuteFlag.ToString());
+                 PrintLog(LogSave.DBG1, LogSave.INFO, "DBG", "fnExecuteOn OUT ExecuteFlag : {0}", ExecuteFlag.ToString());
 
             }
 
@@ -1366,7 +1366,7 @@ namespace EgBM
             }
             catch (Exception e)
             {
-                PrintLog(4, LogSave.TryCatch_Err, "ERR", "FATAL ERROR : {0}", MethodBase.GetCurrentMethod().Name + " : " + e.Message);
+                PrintLog(LogSave.ERR, LogSave.TryCatch_Err, "ERR", "FATAL ERROR : {0}", MethodBase.GetCurrentMethod().Name + " : " + e.Message);
                 return -1;
             }
 

@@ -46,7 +46,7 @@ namespace EgBM
         {
             try//try追加2024.08.30
             {
-                EGS.PrintLog((ushort)(LogSave.DBG2), LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(64) + ",fnFileCycleSave_Start開始");
+                EGS.PrintLog(LogSave.DBG2, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(64) + ",fnFileCycleSave_Start開始");
                 if (!boThreadActive)
                 {//画像ファイル作成スレッド起動
                     // The folder is resolved once here, so a later change to stFolderPath does not
@@ -54,29 +54,29 @@ namespace EgBM
                     dyInfo = new DirectoryInfo(stFolderPath);
                     boThreadActive = true;
                 }
-                EGS.PrintLog((ushort)(LogSave.DBG2), LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(73) + ",fnFileCycleSave_Start終了");
+                EGS.PrintLog(LogSave.DBG2, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(73) + ",fnFileCycleSave_Start終了");
             }
             catch (Exception ec)
             {
-                EGS.PrintLog((ushort)(LogSave.CRT), LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(77) + ",Try-catch,関数名:fnFileCycleSave_Start,メッセージ内容:" + ec.Message);
+                EGS.PrintLog(LogSave.CRT, LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(77) + ",Try-catch,関数名:fnFileCycleSave_Start,メッセージ内容:" + ec.Message);
             }
         }
         public void fnFileCycleSave_Stop()
         {
             try//try追加2024.08.30
             {
-                EGS.PrintLog((ushort)(LogSave.DBG2), LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(88) + ",fnFileCycleSave_Stop開始");
+                EGS.PrintLog(LogSave.DBG2, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(88) + ",fnFileCycleSave_Stop開始");
                 if (boThreadActive)
                 {
                     boThreadActive = false;
                     // Frames still queued at stop are dropped, not written.
                     SnapShotBuff.Clear();
                 }
-                EGS.PrintLog((ushort)(LogSave.DBG2), LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(97) + ",fnFileCycleSave_Stop終了");
+                EGS.PrintLog(LogSave.DBG2, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(97) + ",fnFileCycleSave_Stop終了");
             }
             catch (Exception ec)
             {
-                EGS.PrintLog((ushort)(LogSave.CRT), LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(101) + ",Try-catch,関数名:fnFileCycleSave_Stop,メッセージ内容:" + ec.Message);
+                EGS.PrintLog(LogSave.CRT, LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(101) + ",Try-catch,関数名:fnFileCycleSave_Stop,メッセージ内容:" + ec.Message);
             }
         }
         //--------------------------------------------------ファイル保存関数
@@ -84,7 +84,7 @@ namespace EgBM
         {
             try//try追加2024.08.30
             {
-                EGS.PrintLog((ushort)(LogSave.DBG2), LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(115) + ",fnCreateFileName開始");
+                EGS.PrintLog(LogSave.DBG2, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(115) + ",fnCreateFileName開始");
                 string Name = "";
                 // With an empty time format every file gets the same name, so each save overwrites
                 // the last.
@@ -98,12 +98,12 @@ namespace EgBM
                 {
                     Name = stFolderPath + stFileBaseName + stFileTailName + "." + stFileFormat;
                 }
-                EGS.PrintLog((ushort)(LogSave.DBG2), LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(131) + ",fnCreateFileName終了,戻り値:" + Name);
+                EGS.PrintLog(LogSave.DBG2, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(131) + ",fnCreateFileName終了,戻り値:" + Name);
                 return Name;
             }
             catch (Exception ec)
             {
-                EGS.PrintLog((ushort)(LogSave.CRT), LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(136) + ",Try-catch,関数名:fnCreateFileName,メッセージ内容:" + ec.Message);
+                EGS.PrintLog(LogSave.CRT, LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(136) + ",Try-catch,関数名:fnCreateFileName,メッセージ内容:" + ec.Message);
                 // An empty name is returned on failure, and the save that follows then fails
                 // inside fnWriteData's catch.
                 return "";//エラーした場合
@@ -113,22 +113,22 @@ namespace EgBM
         { //容量　     　 MB
             try//try追加2024.08.30
             {
-                EGS.PrintLog((ushort)(LogSave.DBG2), LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(150) + ",isEmpty_FolderFreeSize開始,引数1:" + inFileSize);
+                EGS.PrintLog(LogSave.DBG2, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(150) + ",isEmpty_FolderFreeSize開始,引数1:" + inFileSize);
 
                 long inFolderSize = fnGetFolderSize(dyInfo);     //現在のフォルダサイズ
                 // Compares bytes. For example, with 500 MB and a 640x480 frame, 921,600 bytes must
                 // fit below 524,288,000.
                 if (fnMBtoByte(inFolderCapacity) < inFolderSize + inFileSize)
                 {
-                    EGS.PrintLog((ushort)(LogSave.DBG2), LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(156) + ",isEmpty_FolderFreeSize終了,戻り値:false");
+                    EGS.PrintLog(LogSave.DBG2, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(156) + ",isEmpty_FolderFreeSize終了,戻り値:false");
                     return false;//フォルダ容量不足
                 }
-                EGS.PrintLog((ushort)(LogSave.DBG2), LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(161) + ",isEmpty_FolderFreeSize終了,戻り値:true");
+                EGS.PrintLog(LogSave.DBG2, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(161) + ",isEmpty_FolderFreeSize終了,戻り値:true");
                 return true;
             }
             catch (Exception ec)
             {
-                EGS.PrintLog((ushort)(LogSave.CRT), LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(167) + ",Try-catch,関数名:isEmpty_FolderFreeSize,メッセージ内容:" + ec.Message);
+                EGS.PrintLog(LogSave.CRT, LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(167) + ",Try-catch,関数名:isEmpty_FolderFreeSize,メッセージ内容:" + ec.Message);
                 // Any failure counts as "no room", which makes fnFolderMalloc start deleting.
                 return false;
             }
@@ -137,7 +137,7 @@ namespace EgBM
         {
             try//try追加2024.08.30
             {
-                EGS.PrintLog((ushort)(LogSave.DBG2), LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(181) + ",fnGetFolderSize開始,引数1" + dirInfo);
+                EGS.PrintLog(LogSave.DBG2, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(181) + ",fnGetFolderSize開始,引数1" + dirInfo);
 
                 long Size = 0;                                        //現在のサイズ
                 //ファイルサイズを加算
@@ -150,12 +150,12 @@ namespace EgBM
                 {
                     Size += fnGetFolderSize(subFolder);
                 }
-                EGS.PrintLog((ushort)(LogSave.DBG2), LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(196) + ",fnGetFolderSize終了,戻り値: " + Size);
+                EGS.PrintLog(LogSave.DBG2, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(196) + ",fnGetFolderSize終了,戻り値: " + Size);
                 return Size;
             }
             catch (Exception ec)
             {
-                EGS.PrintLog((ushort)(LogSave.CRT), LogSave.TryCatch_Err, "CRT", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(201) + ",Try-catch,関数名:fnGetFolderSize,メッセージ内容:" + ec.Message);
+                EGS.PrintLog(LogSave.CRT, LogSave.TryCatch_Err, "CRT", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(201) + ",Try-catch,関数名:fnGetFolderSize,メッセージ内容:" + ec.Message);
                 // A failure in any subfolder yields -1 and that value is added into the parent's
                 // total, so the total comes out too small.
                 return -1;//エラーした場合
@@ -165,7 +165,7 @@ namespace EgBM
         {
             try//try追加2024.08.30
             {
-                EGS.PrintLog((ushort)(LogSave.DBG2), LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(214) + ",fnFolderMalloc開始,引数1" + inFileSize);
+                EGS.PrintLog(LogSave.DBG2, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(214) + ",fnFolderMalloc開始,引数1" + inFileSize);
 
                 if (!isEmpty_FolderFreeSize(inFileSize))
                 {
@@ -186,11 +186,11 @@ namespace EgBM
                         }
                     }
                 }
-                EGS.PrintLog((ushort)(LogSave.DBG2), LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(237) + ",fnFolderMalloc終了");
+                EGS.PrintLog(LogSave.DBG2, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(237) + ",fnFolderMalloc終了");
             }
             catch (Exception ec)
             {
-                EGS.PrintLog((ushort)(LogSave.CRT), LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(241) + ",Try-catch,関数名:fnFolderMalloc,メッセージ内容:" + ec.Message);
+                EGS.PrintLog(LogSave.CRT, LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(241) + ",Try-catch,関数名:fnFolderMalloc,メッセージ内容:" + ec.Message);
             }
         }
         private long fnMBtoByte(int inMB)                     //MBからBytのcast
@@ -202,7 +202,7 @@ namespace EgBM
         {
             try//try追加2024.08.30
             {
-                EGS.PrintLog((ushort)(LogSave.DBG2), LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(265) + ",fnWriteData開始,引数1" + inWriteNum);
+                EGS.PrintLog(LogSave.DBG2, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(265) + ",fnWriteData開始,引数1" + inWriteNum);
 
                 for (int i = 0; i < inWriteNum; i++)
                 {  //バッファから画像データ取り出しファイルに保存
@@ -220,11 +220,11 @@ namespace EgBM
                         data = null;
                     }
                 }
-                EGS.PrintLog((ushort)(LogSave.DBG2), LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(289) + ",fnWriteData終了");
+                EGS.PrintLog(LogSave.DBG2, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(289) + ",fnWriteData終了");
             }
             catch (Exception ec)
             {
-                EGS.PrintLog((ushort)(LogSave.CRT), LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(293) + ",Try-catch,関数名:fnWriteData,メッセージ内容:" + ec.Message);
+                EGS.PrintLog(LogSave.CRT, LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(293) + ",Try-catch,関数名:fnWriteData,メッセージ内容:" + ec.Message);
             }
         }
     }

@@ -287,7 +287,7 @@ namespace EgBM
                 // listener has started.
                 ThreadPool.QueueUserWorkItem(HttpServer);
 
-                EGS.SetErrorID(2, EgBMError.EGBMERR_NONE);
+                EGS.SetErrorID(EdgeService.MODE_LIVE, EgBMError.EGBMERR_NONE);
 
 
                 EGS.PrintLog((int)LogMode.Debug_Leve3, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine() + ",StartHttpServer終了,戻り値:" + EgBMError.EGBMERR_NONE);

@@ -130,7 +130,7 @@ namespace EgBM
         {
             try
             {
-                EGS.SetErrorID(0, 0);
+                EGS.SetErrorID(EdgeService.MODE_ALL, CDefine.SUCCESS);
 
                 //インディケータ作成
                 EGS.CreateIndicater();
@@ -153,7 +153,7 @@ namespace EgBM
             }
             catch (Exception ex)
             {
-                EGS.SetErrorID(0, Convert.ToUInt32(ErrBitID.MULTI_ERR));
+                EGS.SetErrorID(EdgeService.MODE_ALL, Convert.ToUInt32(ErrBitID.MULTI_ERR));
                 EGS.PrintLog((ushort)LogLevel.FATAL, LogSave.TryCatch_Err, "ERR", "FATAL ERROR : {0}", new string[] { System.Reflection.MethodBase.GetCurrentMethod().Name + " : " + ex.Message });
             }
 
@@ -187,7 +187,7 @@ namespace EgBM
             }
             catch (Exception ex)
             {
-                EGS.SetErrorID(0, Convert.ToUInt32(ErrBitID.MULTI_ERR));
+                EGS.SetErrorID(EdgeService.MODE_ALL, Convert.ToUInt32(ErrBitID.MULTI_ERR));
                 EGS.PrintLog((ushort)LogLevel.ERROR, LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName(CommonFunc.PROJECTPATH) + ",Line:" + CommonFunc.GetLine(191) + ",Try-catch,関数名:" + System.Reflection.MethodBase.GetCurrentMethod().Name + ",メッセージ内容:" + ex.Message);
             }
 
@@ -333,7 +333,7 @@ namespace EgBM
             }
             catch (Exception ex)
             {
-                EGS.SetErrorID(0, Convert.ToUInt32(ErrBitID.MULTI_ERR));
+                EGS.SetErrorID(EdgeService.MODE_ALL, Convert.ToUInt32(ErrBitID.MULTI_ERR));
                 EGS.PrintLog((ushort)LogLevel.ERROR, LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName(CommonFunc.PROJECTPATH) + ",Line:" + CommonFunc.GetLine(319) + ",Try-catch,関数名:" + System.Reflection.MethodBase.GetCurrentMethod().Name + ",メッセージ内容:" + ex.Message);
                 return false;//異常終了など
             }
@@ -411,9 +411,9 @@ namespace EgBM
         /// </summary>
         private Boolean IsExecuteRise()//陽性
         {
-            if (EGS.ExecuteFlag == 1)
+            if (EGS.ExecuteFlag == EdgeService.TRUE)
             {
-                if (boPrevExecute == 0)
+                if (boPrevExecute == EdgeService.FALSE)
                 { return true; }
             }
             return false;
@@ -439,24 +439,24 @@ namespace EgBM
         /// <returns></returns>
         private int GetExecuteState()
         {
-            if (EGS.ExecuteFlag == 1)
+            if (EGS.ExecuteFlag == EdgeService.TRUE)
             {
-                if (boPrevExecute == 0)
+                if (boPrevExecute == EdgeService.FALSE)
                 {
                     // 立ち上がり
-                    return 1;
+                    return CDefine.STATE_RISE;
                 }
                 // オン中
-                return 2;
+                return CDefine.STATE_RISING;
             }
-            // Falling edge is reported once. After fnExecute_Fall sets boPrevExecute to 0, this
-            // returns 0.
-            if (boPrevExecute == 1)
+            // Falling edge is reported once. After fnExecute_Fall clears boPrevExecute, this
+            // returns STATE_FALLING.
+            if (boPrevExecute == EdgeService.TRUE)
             {
                 // 立下り
-                return 3;
+                return CDefine.STATE_FALL;
             }
-            return 0;
+            return CDefine.STATE_FALLING;
         }
 
         /// <summary>
@@ -465,22 +465,22 @@ namespace EgBM
         /// <returns></returns>
         private int GetTriggerState()
         {
-            if (EGS.SaveTriggerFlag == 1)
+            if (EGS.SaveTriggerFlag == EdgeService.TRUE)
             {
-                if (boPrevTrigger == 0)
+                if (boPrevTrigger == EdgeService.FALSE)
                 {
                     // 立ち上がり
-                    return 1;
+                    return CDefine.STATE_RISE;
                 }
                 // オン中
-                return 2;
+                return CDefine.STATE_RISING;
             }
-            if (boPrevTrigger == 1)
+            if (boPrevTrigger == EdgeService.TRUE)
             {
                 // 立下り
-                return 3;
+                return CDefine.STATE_FALL;
             }
-            return 0;
+            return CDefine.STATE_FALLING;
         }
 
         /// <summary>
@@ -523,7 +523,7 @@ namespace EgBM
             }
             catch (Exception ex)
             {
-                EGS.SetErrorID(0, Convert.ToUInt32(ErrBitID.MULTI_ERR));
+                EGS.SetErrorID(EdgeService.MODE_ALL, Convert.ToUInt32(ErrBitID.MULTI_ERR));
                 EGS.PrintLog((ushort)LogLevel.ERROR, LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName(CommonFunc.PROJECTPATH) + ",Line:" + CommonFunc.GetLine(496) + ",Try-catch,関数名:" + System.Reflection.MethodBase.GetCurrentMethod().Name + ",メッセージ内容:" + ex.Message);
             }
         }
@@ -553,18 +553,18 @@ namespace EgBM
                 int state = GetExecuteState();
                 switch (state)
                 {
-                    case 1:
+                    case CDefine.STATE_RISE:
                         //立ち上がり
                         fnExecute_Rise();
                         break;
-                    case 2:
+                    case CDefine.STATE_RISING:
                         //オン中
                         break;
-                    case 3:
+                    case CDefine.STATE_FALL:
                         //立下り                            
                         fnExecute_Fall();
                         break;
-                    case 0:
+                    case CDefine.STATE_FALLING:
                     default:
                         //オフ中                            
                         break;
@@ -573,21 +573,21 @@ namespace EgBM
                 state = GetTriggerState();
                 switch (state)
                 {
-                    case 1:
+                    case CDefine.STATE_RISE:
                         //立ち上がり
                         fnTrigger_Rise();
                         break;
                     // A held Trigger is handled as a repeated rise, so TriggerUpCnt also grows on
                     // every command while it stays on.
-                    case 2:
+                    case CDefine.STATE_RISING:
                         //オン中
                         fnTrigger_Rise();
                         break;
-                    case 3:
+                    case CDefine.STATE_FALL:
                         //立下り    
                         fnTrigger_Fall();
                         break;
-                    case 0:
+                    case CDefine.STATE_FALLING:
                     default:
                         //オフ中     
                         break;
@@ -598,7 +598,7 @@ namespace EgBM
             }
             catch (Exception ex)
             {
-                EGS.SetErrorID(0, Convert.ToUInt32(ErrBitID.MULTI_ERR));
+                EGS.SetErrorID(EdgeService.MODE_ALL, Convert.ToUInt32(ErrBitID.MULTI_ERR));
                 EGS.PrintLog((ushort)LogLevel.ERROR, LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName(CommonFunc.PROJECTPATH) + ",Line:" + CommonFunc.GetLine(558) + ",Try-catch,関数名:" + System.Reflection.MethodBase.GetCurrentMethod().Name + ",メッセージ内容:" + ex.Message);
             }
 
@@ -629,8 +629,8 @@ namespace EgBM
             {
                 // Only a MODE_ERR is cleared here. Other save or live errors stay set across
                 // rises.
-                if (EGS.Save_ErrorID == (uint)ErrBitID.MODE_ERR) { EGS.SetErrorID(1, 0); }//保存モード異常　→　正常な場合はエラー解除 
-                if (EGS.Live_ErrorID == (uint)ErrBitID.MODE_ERR) { EGS.SetErrorID(2, 0); }//LIVEモード異常　→　エラー解除
+                if (EGS.Save_ErrorID == (uint)ErrBitID.MODE_ERR) { EGS.SetErrorID(EdgeService.MODE_SAVE, CDefine.SUCCESS); }//保存モード異常　→　正常な場合はエラー解除 
+                if (EGS.Live_ErrorID == (uint)ErrBitID.MODE_ERR) { EGS.SetErrorID(EdgeService.MODE_LIVE, CDefine.SUCCESS); }//LIVEモード異常　→　エラー解除
             }
             catch (Exception ex)
             {
@@ -674,13 +674,13 @@ namespace EgBM
                 EGS.ServiceIndBusy = true;
                 // Set only after a successful rise. An early return from fnCheckRun leaves it at
                 // 0, so the next command sees a rise again.
-                boPrevExecute = 1;
+                boPrevExecute = EdgeService.TRUE;
 
                 EGS.PrintLog((ushort)LogLevel.TotalDebug, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName(CommonFunc.PROJECTPATH) + ",Line:" + CommonFunc.GetLine(624) + ",fnExecute_Rise終了");
             }
             catch (Exception ex)
             {
-                EGS.SetErrorID(0, Convert.ToUInt32(ErrBitID.MULTI_ERR));
+                EGS.SetErrorID(EdgeService.MODE_ALL, Convert.ToUInt32(ErrBitID.MULTI_ERR));
                 EGS.PrintLog((ushort)LogLevel.ERROR, LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName(CommonFunc.PROJECTPATH) + ",Line:" + CommonFunc.GetLine(629) + ",Try-catch,関数名:" + System.Reflection.MethodBase.GetCurrentMethod().Name + ",メッセージ内容:" + ex.Message);
             }
         }
@@ -705,13 +705,13 @@ namespace EgBM
                 EGS.ServiceIndDone = false;
                 // Clearing this ends the capture loop and makes GetExecuteState report off on the
                 // next command.
-                boPrevExecute = 0;
+                boPrevExecute = EdgeService.FALSE;
 
                 EGS.PrintLog((ushort)LogLevel.TotalDebug, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName(CommonFunc.PROJECTPATH) + ",Line:" + CommonFunc.GetLine(658) + ",fnExecute_Fall終了");
             }
             catch (Exception ex)
             {
-                EGS.SetErrorID(0, Convert.ToUInt32(ErrBitID.MULTI_ERR));
+                EGS.SetErrorID(EdgeService.MODE_ALL, Convert.ToUInt32(ErrBitID.MULTI_ERR));
                 EGS.PrintLog((ushort)LogLevel.ERROR, LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName(CommonFunc.PROJECTPATH) + ",Line:" + CommonFunc.GetLine(663) + ",Try-catch,関数名:" + System.Reflection.MethodBase.GetCurrentMethod().Name + ",メッセージ内容:" + ex.Message);
             }
         }
@@ -780,7 +780,7 @@ namespace EgBM
             }
             catch (Exception ex)
             {
-                EGS.SetErrorID(0, Convert.ToUInt32(ErrBitID.MULTI_ERR));
+                EGS.SetErrorID(EdgeService.MODE_ALL, Convert.ToUInt32(ErrBitID.MULTI_ERR));
                 EGS.PrintLog((ushort)LogLevel.ERROR, LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName(CommonFunc.PROJECTPATH) + ",Line:" + CommonFunc.GetLine(725) + ",Try-catch,関数名:" + System.Reflection.MethodBase.GetCurrentMethod().Name + ",メッセージ内容:" + ex.Message);
             }
         }
@@ -805,13 +805,13 @@ namespace EgBM
                 else if (EGS.SaveMode == (uint)RunMode.IMAGEMODE)
                 { fnImgTrigger_Up(); }
 
-                boPrevTrigger = 1;
+                boPrevTrigger = EdgeService.TRUE;
 
                 EGS.PrintLog((ushort)LogLevel.TotalDebug, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName(CommonFunc.PROJECTPATH) + ",Line:" + CommonFunc.GetLine(749) + ",fnTrigger_Rise終了");
             }
             catch (Exception ex)
             {
-                EGS.SetErrorID(0, Convert.ToUInt32(ErrBitID.MULTI_ERR));
+                EGS.SetErrorID(EdgeService.MODE_ALL, Convert.ToUInt32(ErrBitID.MULTI_ERR));
                 EGS.PrintLog((ushort)LogLevel.ERROR, LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName(CommonFunc.PROJECTPATH) + ",Line:" + CommonFunc.GetLine(754) + ",Try-catch,関数名:" + System.Reflection.MethodBase.GetCurrentMethod().Name + ",メッセージ内容:" + ex.Message);
             }
 
@@ -828,7 +828,7 @@ namespace EgBM
 
                 EGS.TriggerDownCnt++;
 
-                boPrevTrigger = 0;
+                boPrevTrigger = EdgeService.FALSE;
                 EGS.ServiceIndDone = false;
 
                 EGS.PrintLog((ushort)LogLevel.TotalDebug, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName(CommonFunc.PROJECTPATH) + ",Line:" + CommonFunc.GetLine(772) + ",fnTrigger_Fall終了");
@@ -836,7 +836,7 @@ namespace EgBM
             }
             catch (Exception ex)
             {
-                EGS.SetErrorID(0, Convert.ToUInt32(ErrBitID.MULTI_ERR));
+                EGS.SetErrorID(EdgeService.MODE_ALL, Convert.ToUInt32(ErrBitID.MULTI_ERR));
                 EGS.PrintLog((ushort)LogLevel.ERROR, LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName(CommonFunc.PROJECTPATH) + ",Line:" + CommonFunc.GetLine(777) + ",Try-catch,関数名:" + System.Reflection.MethodBase.GetCurrentMethod().Name + ",メッセージ内容:" + ex.Message);
             }
         }
@@ -1072,7 +1072,7 @@ namespace EgBM
             }
             catch (Exception ex)
             {
-                EGS.SetErrorID(0, Convert.ToUInt32(ErrBitID.MULTI_ERR));
+                EGS.SetErrorID(EdgeService.MODE_ALL, Convert.ToUInt32(ErrBitID.MULTI_ERR));
                 EGS.PrintLog((ushort)LogLevel.ERROR, LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName(CommonFunc.PROJECTPATH) + ",Line:" + CommonFunc.GetLine(992) + ",Try-catch,関数名:" + System.Reflection.MethodBase.GetCurrentMethod().Name + ",メッセージ内容:" + ex.Message);
             }
         }
@@ -1100,7 +1100,7 @@ namespace EgBM
             }
             catch (Exception ex)
             {
-                EGS.SetErrorID(0, Convert.ToUInt32(ErrBitID.MULTI_ERR));
+                EGS.SetErrorID(EdgeService.MODE_ALL, Convert.ToUInt32(ErrBitID.MULTI_ERR));
                 EGS.PrintLog((ushort)LogLevel.ERROR, LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName(CommonFunc.PROJECTPATH) + ",Line:" + CommonFunc.GetLine(1015) + ",Try-catch,関数名:" + System.Reflection.MethodBase.GetCurrentMethod().Name + ",メッセージ内容:" + ex.Message);
             }
         }
@@ -1128,7 +1128,7 @@ namespace EgBM
             }
             catch (Exception ex)
             {
-                EGS.SetErrorID(0, Convert.ToUInt32(ErrBitID.MULTI_ERR));
+                EGS.SetErrorID(EdgeService.MODE_ALL, Convert.ToUInt32(ErrBitID.MULTI_ERR));
                 EGS.PrintLog((ushort)LogLevel.ERROR, LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName(CommonFunc.PROJECTPATH) + ",Line:" + CommonFunc.GetLine(1036) + ",Try-catch,関数名:" + System.Reflection.MethodBase.GetCurrentMethod().Name + ",メッセージ内容:" + ex.Message);
             }
         }
@@ -1215,7 +1215,7 @@ namespace EgBM
             }
             catch (Exception ex)
             {
-                EGS.SetErrorID(0, Convert.ToUInt32(ErrBitID.MULTI_ERR));
+                EGS.SetErrorID(EdgeService.MODE_ALL, Convert.ToUInt32(ErrBitID.MULTI_ERR));
                 EGS.PrintLog((ushort)LogLevel.ERROR, LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName(CommonFunc.PROJECTPATH) + ",Line:" + CommonFunc.GetLine(1112) + ",Try-catch,関数名:" + System.Reflection.MethodBase.GetCurrentMethod().Name + ",メッセージ内容:" + ex.Message);
             }
         }
@@ -1244,7 +1244,7 @@ namespace EgBM
             }
             catch (Exception ex)
             {
-                EGS.SetErrorID(0, Convert.ToUInt32(ErrBitID.MULTI_ERR));
+                EGS.SetErrorID(EdgeService.MODE_ALL, Convert.ToUInt32(ErrBitID.MULTI_ERR));
                 EGS.PrintLog((ushort)LogLevel.ERROR, LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName(CommonFunc.PROJECTPATH) + ",Line:" + CommonFunc.GetLine(1136) + ",Try-catch,関数名:" + System.Reflection.MethodBase.GetCurrentMethod().Name + ",メッセージ内容:" + ex.Message);
             }
         }
@@ -1275,7 +1275,7 @@ namespace EgBM
             }
             catch (Exception ex)
             {
-                EGS.SetErrorID(0, Convert.ToUInt32(ErrBitID.MULTI_ERR));
+                EGS.SetErrorID(EdgeService.MODE_ALL, Convert.ToUInt32(ErrBitID.MULTI_ERR));
                 EGS.PrintLog((ushort)LogLevel.ERROR, LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName(CommonFunc.PROJECTPATH) + ",Line:" + CommonFunc.GetLine(1164) + ",Try-catch,関数名:" + System.Reflection.MethodBase.GetCurrentMethod().Name + ",メッセージ内容:" + ex.Message);
             }
 
@@ -1328,7 +1328,7 @@ namespace EgBM
             if (EGS.SaveMode != (uint)RunMode.MOVIEMODE)
             { return false; }
 
-            if (boPrevExecute == 1)
+            if (boPrevExecute == EdgeService.TRUE)
             {
                 // 撮影Taskが1/3秒間ためたら捨てる安全弁
                 if (inShutterTaskCnt_Movie > inMaxTaskCnt)
@@ -1443,7 +1443,7 @@ namespace EgBM
             }
             catch (Exception ex)
             {
-                EGS.SetErrorID(0, Convert.ToUInt32(ErrBitID.MULTI_ERR));
+                EGS.SetErrorID(EdgeService.MODE_ALL, Convert.ToUInt32(ErrBitID.MULTI_ERR));
                 EGS.PrintLog((ushort)LogLevel.ERROR, LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName(CommonFunc.PROJECTPATH) + ",Line:" + CommonFunc.GetLine(1318) + ",Try-catch,関数名:" + System.Reflection.MethodBase.GetCurrentMethod().Name + ",メッセージ内容:" + ex.Message);
                 return;
 
@@ -1475,7 +1475,7 @@ namespace EgBM
                 return false;
             }
 
-            if (boPrevExecute == 1)
+            if (boPrevExecute == EdgeService.TRUE)
             {
                 // 撮影Taskが1/3秒間ためたら捨てる安全弁
                 if (inShutterTaskCnt_Image > inMaxTaskCnt)
@@ -1608,7 +1608,7 @@ namespace EgBM
             }
             catch (Exception ex)
             {
-                EGS.SetErrorID(0, Convert.ToUInt32(ErrBitID.MULTI_ERR));
+                EGS.SetErrorID(EdgeService.MODE_ALL, Convert.ToUInt32(ErrBitID.MULTI_ERR));
                 EGS.PrintLog((ushort)LogLevel.ERROR, LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName(CommonFunc.PROJECTPATH) + ",Line:" + CommonFunc.GetLine(1483) + ",Try-catch,関数名:" + System.Reflection.MethodBase.GetCurrentMethod().Name + ",メッセージ内容:" + ex.Message);
                 return;
             }
@@ -1686,7 +1686,7 @@ namespace EgBM
                 {
                     if (EGS.Cam_EthernetCam_URL.Length == 0)
                     {
-                        EGS.SetErrorID(0, (uint)ErrBitID.CAM_NON_ERR);   //カメラ 接続なし/使用不可
+                        EGS.SetErrorID(EdgeService.MODE_ALL, (uint)ErrBitID.CAM_NON_ERR);   //カメラ 接続なし/使用不可
                         EGS.PrintLog((ushort)LogLevel.ERROR, LogSave.INFO, "ERR", "カメラのURLが指定されていないため処理を中断します。");
                         return;
                     }
@@ -1711,7 +1711,7 @@ namespace EgBM
                     {
                         // The loop runs only while Execute is held. fnExecute_Fall clears
                         // boPrevExecute, and that ends capture on the next frame.
-                        if (boPrevExecute != 1) { break; }
+                        if (boPrevExecute != EdgeService.TRUE) { break; }
 
                         videoCap.Read(img);
 
@@ -1723,7 +1723,7 @@ namespace EgBM
                         if (img.Empty())
                         {
                             boCaptureFlg = false;
-                            EGS.SetErrorID(0, (uint)ErrBitID.CAM_DISCONECT_ERR);
+                            EGS.SetErrorID(EdgeService.MODE_ALL, (uint)ErrBitID.CAM_DISCONECT_ERR);
                             EGS.PrintLog((ushort)LogLevel.ERROR, 0, "ERR", "カメラが切断されたため、映像の取得を中止しました。");
                             break;
                         }
@@ -1774,7 +1774,7 @@ namespace EgBM
             }
             catch (Exception ex)
             {
-                EGS.SetErrorID(0, Convert.ToUInt32(ErrBitID.MULTI_ERR));
+                EGS.SetErrorID(EdgeService.MODE_ALL, Convert.ToUInt32(ErrBitID.MULTI_ERR));
                 EGS.PrintLog((ushort)LogLevel.ERROR, LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName(CommonFunc.PROJECTPATH) + ",Line:" + CommonFunc.GetLine(1624) + ",Try-catch,関数名:" + System.Reflection.MethodBase.GetCurrentMethod().Name + ",メッセージ内容:" + ex.Message);
             }
             finally
@@ -1946,7 +1946,7 @@ namespace EgBM
             }
             catch (Exception ex)
             {
-                EGS.SetErrorID(0, Convert.ToUInt32(ErrBitID.MULTI_ERR));
+                EGS.SetErrorID(EdgeService.MODE_ALL, Convert.ToUInt32(ErrBitID.MULTI_ERR));
                 EGS.PrintLog((ushort)LogLevel.ERROR, LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName(CommonFunc.PROJECTPATH) + ",Line:" + CommonFunc.GetLine(1781) + ",Try-catch,関数名:" + System.Reflection.MethodBase.GetCurrentMethod().Name + ",メッセージ内容:" + ex.Message);
             }
         }
@@ -1975,7 +1975,7 @@ namespace EgBM
             }
             catch (Exception ex)
             {
-                EGS.SetErrorID(0, Convert.ToUInt32(ErrBitID.MULTI_ERR));
+                EGS.SetErrorID(EdgeService.MODE_ALL, Convert.ToUInt32(ErrBitID.MULTI_ERR));
                 EGS.PrintLog((ushort)LogLevel.ERROR, LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName(CommonFunc.PROJECTPATH) + ",Line:" + CommonFunc.GetLine(1817) + ",Try-catch,関数名:" + System.Reflection.MethodBase.GetCurrentMethod().Name + ",メッセージ内容:" + ex.Message);
             }
 
@@ -2041,7 +2041,7 @@ namespace EgBM
             }
             catch (Exception ex)
             {
-                EGS.SetErrorID(0, Convert.ToUInt32(ErrBitID.MULTI_ERR));
+                EGS.SetErrorID(EdgeService.MODE_ALL, Convert.ToUInt32(ErrBitID.MULTI_ERR));
                 EGS.PrintLog((ushort)LogLevel.ERROR, LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName(CommonFunc.PROJECTPATH) + ",Line:" + CommonFunc.GetLine(1878) + ",Try-catch,関数名:" + System.Reflection.MethodBase.GetCurrentMethod().Name + ",メッセージ内容:" + ex.Message);
             }
 

@@ -77,7 +77,7 @@ namespace EgBM
         {
             try
             {
-                EGS.PrintLog(16/*DBG*/, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + $",Line:" + CommonFunc.GetLine(77) + ",fnFileCycleSave_Start開始");
+                EGS.PrintLog(LogSave.DBG2, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + $",Line:" + CommonFunc.GetLine(77) + ",fnFileCycleSave_Start開始");
 
                 // Guards against repeated Start calls re-reading the folder. dyInfo is only set
                 // here, so the size checks need Start to have run first.
@@ -88,12 +88,12 @@ namespace EgBM
                     boThreadActive = true;
                 }
 
-                EGS.PrintLog(16/*DBG*/, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + $",Line:" + CommonFunc.GetLine(86) + ",fnFileCycleSave_Start終了");
+                EGS.PrintLog(LogSave.DBG2, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + $",Line:" + CommonFunc.GetLine(86) + ",fnFileCycleSave_Start終了");
             }
             catch (Exception ex)
             {
-                EGS.SetErrorID(1, CDefine.ERR_TRY_CATCH);
-                EGS.PrintLog(4/*ERR*/, LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName() + $",Line:" + CommonFunc.GetLine(91) + ",Try-catch,関数名:" + nameof(fnFileCycleSave_Start) + ",メッセージ内容:" + ex.Message);
+                EGS.SetErrorID(EdgeService.MODE_SAVE, CDefine.ERR_TRY_CATCH);
+                EGS.PrintLog(LogSave.ERR, LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName() + $",Line:" + CommonFunc.GetLine(91) + ",Try-catch,関数名:" + nameof(fnFileCycleSave_Start) + ",メッセージ内容:" + ex.Message);
             }
         }
 
@@ -101,7 +101,7 @@ namespace EgBM
         {
             try
             {
-                EGS.PrintLog(16/*DBG*/, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + $",Line:" + CommonFunc.GetLine(102) + ",fnFileCycleSave_Stop開始");
+                EGS.PrintLog(LogSave.DBG2, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + $",Line:" + CommonFunc.GetLine(102) + ",fnFileCycleSave_Stop開始");
 
                 if (boThreadActive)
                 {
@@ -129,11 +129,11 @@ namespace EgBM
                     }
                 }
 
-                EGS.PrintLog(16/*DBG*/, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + $",Line:" + CommonFunc.GetLine(128) + ",fnFileCycleSave_Stop終了");
+                EGS.PrintLog(LogSave.DBG2, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + $",Line:" + CommonFunc.GetLine(128) + ",fnFileCycleSave_Stop終了");
             }
             catch (Exception ex)
             {
-                EGS.PrintLog(4/*ERR*/, LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName() + $",Line:" + CommonFunc.GetLine(132) + ",Try-catch,関数名:" + nameof(fnFileCycleSave_Stop) + ",メッセージ内容:" + ex.Message);
+                EGS.PrintLog(LogSave.ERR, LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName() + $",Line:" + CommonFunc.GetLine(132) + ",Try-catch,関数名:" + nameof(fnFileCycleSave_Stop) + ",メッセージ内容:" + ex.Message);
             }
         }
 
@@ -142,7 +142,7 @@ namespace EgBM
         {
             try
             {
-                EGS.PrintLog(16/*DBG*/, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + $",Line:" + CommonFunc.GetLine(146) + ",fnCreateFileName開始");
+                EGS.PrintLog(LogSave.DBG2, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + $",Line:" + CommonFunc.GetLine(146) + ",fnCreateFileName開始");
 
                 string stFileName = "";
                 // With an empty time format every file gets the same name, so each new file
@@ -161,12 +161,12 @@ namespace EgBM
                     stFileName = stFolderPath + stFileBaseName + stFileTailName + "." + stFileFormat;
                 }
 
-                EGS.PrintLog(16/*DBG*/, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + $",Line:" + CommonFunc.GetLine(163) + ",fnCreateFileName終了,戻り値:" + stFileName);
+                EGS.PrintLog(LogSave.DBG2, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + $",Line:" + CommonFunc.GetLine(163) + ",fnCreateFileName終了,戻り値:" + stFileName);
                 return stFileName;
             }
             catch (Exception ex)
             {
-                EGS.PrintLog(4/*ERR*/, LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName() + $",Line:" + CommonFunc.GetLine(168) + ",Try-catch,関数名:" + nameof(fnCreateFileName) + ",メッセージ内容:" + ex.Message);
+                EGS.PrintLog(LogSave.ERR, LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName() + $",Line:" + CommonFunc.GetLine(168) + ",Try-catch,関数名:" + nameof(fnCreateFileName) + ",メッセージ内容:" + ex.Message);
                 return "";
             }
         }
@@ -179,7 +179,7 @@ namespace EgBM
         {
             try
             {
-                EGS.PrintLog(16/*DBG*/, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + $",Line:" + CommonFunc.GetLine(182) + ",isEmpty_FolderFreeSize開始,引数1:" + inFileSize);
+                EGS.PrintLog(LogSave.DBG2, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + $",Line:" + CommonFunc.GetLine(182) + ",isEmpty_FolderFreeSize開始,引数1:" + inFileSize);
 
                 // If the folder cannot be read, the size comes back as -1, which counts as one
                 // byte less than the real total.
@@ -187,16 +187,16 @@ namespace EgBM
 
                 if (fnMBtoByte(inFolderCapacity) < (lnFolderSize + inFileSize))
                 {
-                    EGS.PrintLog(16/*DBG*/, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + $",Line:" + CommonFunc.GetLine(188) + ",isEmpty_FolderFreeSize終了,戻り値:false");
+                    EGS.PrintLog(LogSave.DBG2, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + $",Line:" + CommonFunc.GetLine(188) + ",isEmpty_FolderFreeSize終了,戻り値:false");
                     return false;
                 }
 
-                EGS.PrintLog(16/*DBG*/, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + $",Line:" + CommonFunc.GetLine(193) + ",isEmpty_FolderFreeSize終了,戻り値:true");
+                EGS.PrintLog(LogSave.DBG2, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + $",Line:" + CommonFunc.GetLine(193) + ",isEmpty_FolderFreeSize終了,戻り値:true");
                 return true;
             }
             catch (Exception ex)
             {
-                EGS.PrintLog(4/*ERR*/, LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName() + $",Line:" + CommonFunc.GetLine(199) + ",Try-catch,関数名:" + nameof(isEmpty_FolderFreeSize) + ",メッセージ内容:" + ex.Message);
+                EGS.PrintLog(LogSave.ERR, LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName() + $",Line:" + CommonFunc.GetLine(199) + ",Try-catch,関数名:" + nameof(isEmpty_FolderFreeSize) + ",メッセージ内容:" + ex.Message);
                 return false;
             }
         }
@@ -206,7 +206,7 @@ namespace EgBM
         {
             try
             {
-                EGS.PrintLog(16 /*DBG*/, LogSave.Function_StartEnd, "DBG", $@"ファイル名:{CommonFunc.GetFileName()},Line:{CommonFunc.GetLine(213)},isEmpty_FolderFreeSize開始,引数1:{dirInfo}");
+                EGS.PrintLog(LogSave.DBG2, LogSave.Function_StartEnd, "DBG", $@"ファイル名:{CommonFunc.GetFileName()},Line:{CommonFunc.GetLine(213)},isEmpty_FolderFreeSize開始,引数1:{dirInfo}");
 
                 long folderSize = 0;
                 //ファイルを見る
@@ -217,13 +217,13 @@ namespace EgBM
                 foreach (System.IO.DirectoryInfo d in dirInfo.GetDirectories())
                     folderSize += fnGetFolderSize(d);
 
-                EGS.PrintLog(16 /*DBG*/, LogSave.Function_StartEnd, "DBG", $@"ファイル名:{CommonFunc.GetFileName()},Line:{CommonFunc.GetLine(229)},isEmpty_FolderFreeSize終了,戻り値1:{folderSize}");
+                EGS.PrintLog(LogSave.DBG2, LogSave.Function_StartEnd, "DBG", $@"ファイル名:{CommonFunc.GetFileName()},Line:{CommonFunc.GetLine(229)},isEmpty_FolderFreeSize終了,戻り値1:{folderSize}");
                 return folderSize;
             }
             catch (Exception ex)
             {
-                EGS.SetErrorID(1, CDefine.ERR_DIRPATH);
-                EGS.PrintLog(4/*ERR*/, LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName() + $",Line:" + CommonFunc.GetLine(235) + ",Try-catch,関数名:" + nameof(fnGetFolderSize) + ",メッセージ内容:" + ex.Message);
+                EGS.SetErrorID(EdgeService.MODE_SAVE, CDefine.ERR_DIRPATH);
+                EGS.PrintLog(LogSave.ERR, LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName() + $",Line:" + CommonFunc.GetLine(235) + ",Try-catch,関数名:" + nameof(fnGetFolderSize) + ",メッセージ内容:" + ex.Message);
                 return -1;
             }
         }
@@ -233,7 +233,7 @@ namespace EgBM
         {
             try
             {
-                EGS.PrintLog(16/*DBG*/, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + $",Line:" + CommonFunc.GetLine(249) + ",fnFolderMalloc開始,引数1:" + inFileSize);
+                EGS.PrintLog(LogSave.DBG2, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + $",Line:" + CommonFunc.GetLine(249) + ",fnFolderMalloc開始,引数1:" + inFileSize);
 
                 if (!isEmpty_FolderFreeSize(inFileSize))
                 {
@@ -255,11 +255,11 @@ namespace EgBM
                     }
                 }
 
-                EGS.PrintLog(16/*DBG*/, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + $",Line:" + CommonFunc.GetLine(271) + ",fnFolderMalloc終了");
+                EGS.PrintLog(LogSave.DBG2, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + $",Line:" + CommonFunc.GetLine(271) + ",fnFolderMalloc終了");
             }
             catch (Exception ex)
             {
-                EGS.PrintLog(4/*ERR*/, LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName() + $",Line:" + CommonFunc.GetLine(275) + ",Try-catch,関数名:" + nameof(fnFolderMalloc) + ",メッセージ内容:" + ex.Message);
+                EGS.PrintLog(LogSave.ERR, LogSave.TryCatch_Err, "ERR", "ファイル名:" + CommonFunc.GetFileName() + $",Line:" + CommonFunc.GetLine(275) + ",Try-catch,関数名:" + nameof(fnFolderMalloc) + ",メッセージ内容:" + ex.Message);
             }
         }
 
@@ -276,7 +276,7 @@ namespace EgBM
             int i = 0;
             try
             {
-                EGS.PrintLog(16/*DBG*/, LogSave.Function_StartEnd, "DBG", stFileType + " - ファイル名:" + CommonFunc.GetFileName() + $",Line:" + CommonFunc.GetLine(302) + ",fnWriteData開始,引数1:" + inWriteNum + ",引数2:" + boMode.ToString());
+                EGS.PrintLog(LogSave.DBG2, LogSave.Function_StartEnd, "DBG", stFileType + " - ファイル名:" + CommonFunc.GetFileName() + $",Line:" + CommonFunc.GetLine(302) + ",fnWriteData開始,引数1:" + inWriteNum + ",引数2:" + boMode.ToString());
 
                 boWriteNow = true;
 
@@ -340,7 +340,7 @@ namespace EgBM
                             SnapShotMat?.Dispose();
                             SnapShotMat = null;
 
-                            if (i == 0 || i == inWriteNum - 1) EGS.PrintLog(8 /*INFO*/, LogSave.INFO, "DBG", stFileType + " - " + "fnWriteData IN SnapShotBuff i==" + i.ToString());
+                            if (i == 0 || i == inWriteNum - 1) EGS.PrintLog(LogSave.DBG1, LogSave.INFO, "DBG", stFileType + " - " + "fnWriteData IN SnapShotBuff i==" + i.ToString());
                         }
                     }
 
@@ -352,19 +352,19 @@ namespace EgBM
                         fsVideo = null;
                         inWriteCnt = 0;
 
-                        EGS.PrintLog(8 /*INFO*/, LogSave.INFO, "DBG", stFileType + " - " + "fnWriteData IN トリガー保存 END");
+                        EGS.PrintLog(LogSave.DBG1, LogSave.INFO, "DBG", stFileType + " - " + "fnWriteData IN トリガー保存 END");
                     }
 
                 }
                 boWriteNow = false;
 
-                EGS.PrintLog(16/*DBG*/, LogSave.Function_StartEnd, "DBG", stFileType + " - ファイル名:" + CommonFunc.GetFileName() + $",Line:" + CommonFunc.GetLine(382) + ",fnWriteData終了");
+                EGS.PrintLog(LogSave.DBG2, LogSave.Function_StartEnd, "DBG", stFileType + " - ファイル名:" + CommonFunc.GetFileName() + $",Line:" + CommonFunc.GetLine(382) + ",fnWriteData終了");
             }
             catch (Exception ex)
             {
                 boWriteNow = false;
-                EGS.PrintLog(4 /*ERR*/, LogSave.TryCatch_Err, "ERR", stFileType + " - " + "i=[{0}],inWriteNum=[{1}]", i.ToString(), inWriteNum.ToString());
-                EGS.PrintLog(4/*ERR*/, LogSave.TryCatch_Err, "ERR", stFileType + " - ファイル名:" + CommonFunc.GetFileName() + $",Line:" + CommonFunc.GetLine(387) + ",Try-catch,関数名:" + nameof(fnWriteData) + ",メッセージ内容:" + ex.Message);
+                EGS.PrintLog(LogSave.ERR, LogSave.TryCatch_Err, "ERR", stFileType + " - " + "i=[{0}],inWriteNum=[{1}]", i.ToString(), inWriteNum.ToString());
+                EGS.PrintLog(LogSave.ERR, LogSave.TryCatch_Err, "ERR", stFileType + " - ファイル名:" + CommonFunc.GetFileName() + $",Line:" + CommonFunc.GetLine(387) + ",Try-catch,関数名:" + nameof(fnWriteData) + ",メッセージ内容:" + ex.Message);
             }
         }
     }
