@@ -11,9 +11,6 @@ namespace EgBM
         /// <summary>GetFileNameに渡すプロジェクトのパス</summary>
         public const string PROJECTPATH = "";
 
-        /// <summary>LiveStreamがエラー番号を設定する対象（EdgeService.MODE_LIVE）</summary>
-        public const byte CameraID_MainThread = EdgeService.MODE_LIVE;
-
         /// <summary>
         /// 呼び出し元のソースファイル名を返す。プロジェクトのパスによらずファイル名だけを返す
         /// </summary>

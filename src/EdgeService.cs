@@ -1081,7 +1081,7 @@ namespace EgBM
         /// インジケータを作る
         /// </summary>
         /// <returns>タグ作成結果の論理和</returns>
-        public int CreateIndicater()
+        public int CreateIndicator()
         {
             int iRet = 0;
 
@@ -1137,7 +1137,7 @@ namespace EgBM
                 logSave.Init("EgComera", "./Log", LogLevel, 1000);
 
                 // The timer is created stopped. The Live counter does not change until
-                // RefleshStart is called.
+                // RefreshStart is called.
                 ServiceIndLiveTimer = new ServiceLiveIndicatorTimer(this, 1000);
 
                 edge_API.EDGECONFIG CONFIG = EGAPI.EDGE_CONFIG_DEFAULT;
@@ -1304,7 +1304,7 @@ namespace EgBM
         {
             // The timer is stopped before EgFinalize so that no Elapsed tick writes a tag while
             // the runtime is shutting down.
-            ServiceIndLiveTimer.RefleshStop();
+            ServiceIndLiveTimer.RefreshStop();
             EGAPI.EgFinalize();
         }
 

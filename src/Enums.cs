@@ -16,7 +16,7 @@ namespace EgBM
         TryCatch_INFO = LogSave.INF,
         Error = LogSave.ERR,
         PARAMETER_Err = LogSave.ERR,
-        Debug_Leve3 = LogSave.DBG2
+        Debug_Level3 = LogSave.DBG2
     }
 
     /// <summary>Save.ErrorID、Live.ErrorIDに設定するエラー番号</summary>
@@ -40,7 +40,7 @@ namespace EgBM
         ILLEGAL_TRG_LEN_ERR = CDefine.ERR_PARAMETER_TriggerLength,
         /// <summary>カメラのURLがない</summary>
         CAM_NON_ERR = CDefine.ERR_PARAMETER_URL,
-        CAM_DISCONECT_ERR = CDefine.CAM_DISCONNECT_ERR
+        CAM_DISCONNECT_ERR = CDefine.CAM_DISCONNECT_ERR
     }
 
     /// <summary>Cam.Select（0はローカルカメラ）</summary>

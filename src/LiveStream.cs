@@ -92,7 +92,7 @@ namespace EgBM
         {
             try
             {
-                EGS.PrintLog((int)LogMode.Debug_Leve3, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine() + ",HttpServer開始");
+                EGS.PrintLog((int)LogMode.Debug_Level3, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine() + ",HttpServer開始");
 
                 // フラグを戻す
                 bHttpServerCancelFlag = false;
@@ -121,7 +121,7 @@ namespace EgBM
                 };
 
                 bIsDevWorkingF = false;
-                EGS.PrintLog((int)LogMode.Debug_Leve3, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine() + ",HttpServer終了");
+                EGS.PrintLog((int)LogMode.Debug_Level3, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine() + ",HttpServer終了");
                 return;
             }
             catch (Exception ex)
@@ -140,7 +140,7 @@ namespace EgBM
             string url = context.Request.RawUrl;
             var response = context.Response;
 
-            EGS.PrintLog((int)LogMode.Debug_Leve3, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine() + ",HandleRequest開始,指定Url:" + url);
+            EGS.PrintLog((int)LogMode.Debug_Level3, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine() + ",HandleRequest開始,指定Url:" + url);
             
             if (url == "/")
             {
@@ -206,7 +206,7 @@ namespace EgBM
                 response.Close();
             }
 
-            EGS.PrintLog((int)LogMode.Debug_Leve3, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine() + ",HandleRequest終了");
+            EGS.PrintLog((int)LogMode.Debug_Level3, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine() + ",HandleRequest終了");
         }
 
 
@@ -253,12 +253,12 @@ namespace EgBM
         {
             try
             {
-                EGS.PrintLog((int)LogMode.Debug_Leve3, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine() + ",StartHttpServer開始");
+                EGS.PrintLog((int)LogMode.Debug_Level3, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine() + ",StartHttpServer開始");
 
                 // IPアドレス形式の検証を行う
                 if (!CheckIPAddress(IPAddress))
                 {
-                    EGS.SetErrorID(CommonFunc.CameraID_MainThread, EgBMError.EGBMERR_CAMERARANGE);
+                    EGS.SetErrorID(EdgeService.MODE_LIVE, EgBMError.EGBMERR_LIVE_SERVER_IP);
                     EGS.PrintLog((int)LogMode.PARAMETER_Err, LogSave.PARAMETER_Err, "ERR", "[パラメータエラー] IP Address[" + IPAddress + "]の設定が不正です。");
                     return false;
                 }
@@ -279,7 +279,7 @@ namespace EgBM
                 bHttpServerCancelFlag = false;
 
                 String Address = String.Format("http://{0}:{1}/", IPAddress, PortNo.ToString());
-                EGS.PrintLog((int)LogMode.Debug_Leve3, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine() + ",listener start, IP," + Address + ",PortNo," + PortNo.ToString());
+                EGS.PrintLog((int)LogMode.Debug_Level3, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine() + ",listener start, IP," + Address + ",PortNo," + PortNo.ToString());
                 listener.Prefixes.Add(Address);
                 listener.Start();
 
@@ -290,7 +290,7 @@ namespace EgBM
                 EGS.SetErrorID(EdgeService.MODE_LIVE, EgBMError.EGBMERR_NONE);
 
 
-                EGS.PrintLog((int)LogMode.Debug_Leve3, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine() + ",StartHttpServer終了,戻り値:" + EgBMError.EGBMERR_NONE);
+                EGS.PrintLog((int)LogMode.Debug_Level3, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine() + ",StartHttpServer終了,戻り値:" + EgBMError.EGBMERR_NONE);
                 return true;
             }
             catch (Exception ex)
@@ -298,7 +298,7 @@ namespace EgBM
                 listener.Close();
                 listener = null;
 
-                EGS.SetErrorID(CommonFunc.CameraID_MainThread, EgBMError.EGBMERR_LIVESTREAM_FAIL);
+                EGS.SetErrorID(EdgeService.MODE_LIVE, EgBMError.EGBMERR_LIVESTREAM_FAIL);
                 EGS.PrintLog((int)LogMode.TryCatch_INFO, LogSave.TryCatch_Err, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine() + ",Try-catch,関数名:StartHttpServer,メッセージ内容:" + ex.Message);
                 return false;
             }
@@ -311,7 +311,7 @@ namespace EgBM
         {
             try
             {
-                EGS.PrintLog((int)LogMode.Debug_Leve3, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine() + ",StopHttpServer開始");
+                EGS.PrintLog((int)LogMode.Debug_Level3, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine() + ",StopHttpServer開始");
 
                 bHttpServerCancelFlag = true;
 
@@ -321,7 +321,7 @@ namespace EgBM
                     listener = null;
                 }
 
-                EGS.PrintLog((int)LogMode.Debug_Leve3, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine() + ",StopHttpServer終了");
+                EGS.PrintLog((int)LogMode.Debug_Level3, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine() + ",StopHttpServer終了");
                 return;
             }
             catch (Exception ex)

@@ -4,13 +4,13 @@ using System.IO;
 namespace EgBM
 {
     /// <summary>
-    /// Process-wide singleton. All writes are serialised on Look.
+    /// Process-wide singleton. All writes are serialised on Lock.
     /// </summary>
     public sealed class LogSave
     {
 
         static private LogSave logsave = new LogSave();
-        private object Look = new System.Object();
+        private object Lock = new System.Object();
         public const ushort INF = 0x0001;//情報「General Information」
         public const ushort CRT = 0x0002;//緊急 「Critical error」
         public const ushort ERR = 0x0004;//エラー「Error detected」(ＲＴＯＳからのエラー返信発生時)
@@ -104,7 +104,7 @@ namespace EgBM
         {
             try
             {
-                lock (Look)
+                lock (Lock)
                 {
 
                     // 初期化完了しているか確認

@@ -133,14 +133,14 @@ namespace EgBM
                 EGS.SetErrorID(EdgeService.MODE_ALL, CDefine.SUCCESS);
 
                 //インディケータ作成
-                EGS.CreateIndicater();
+                EGS.CreateIndicator();
 
                 EGS.GetProperty();
                 //LogLevel設定初期化
                 LogLevelReset();
 
                 //ライブカウントのタイマー起動
-                EGS.ServiceIndLiveTimer.RefleshStart();
+                EGS.ServiceIndLiveTimer.RefreshStart();
 
                 fnInitInstance();
                 fnInitCam();
@@ -231,7 +231,7 @@ namespace EgBM
                 ReSizeHeight = EGS.Cam_Reso_HSize;
                 TriggerMaxSec = EGS.Cam_Reso_TriggerMaxSecond;
 
-                SetEthetnetCam();    //Ethernetカメラの有効無効設定
+                SetEthernetCam();    //Ethernetカメラの有効無効設定
 
                 SetTimeStamp();     //タイムスタンプの有効無効設定
 
@@ -295,7 +295,7 @@ namespace EgBM
                 MovieFCS_Trigger.stFolderPath = Environment.ExpandEnvironmentVariables(MovieFCS_Trigger.stFolderPath);
                 SafeCreateDirectory(MovieFCS_Trigger.stFolderPath);
 
-                uinSettingErr_Movie = fnChackMovSettings();
+                uinSettingErr_Movie = fnCheckMovSettings();
 
 
                 ImageFCS_Cycle.inFolderCapacity = EGS.FolderCapacity;
@@ -324,7 +324,7 @@ namespace EgBM
                 ImageFCS_Trigger.stFolderPath = Environment.ExpandEnvironmentVariables(ImageFCS_Trigger.stFolderPath);
                 SafeCreateDirectory(ImageFCS_Trigger.stFolderPath);
 
-                uinSettingErr_Img = fnChackImgSettings();
+                uinSettingErr_Img = fnCheckImgSettings();
 
 
                 EGS.PrintLog((ushort)LogLevel.TotalDebug, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName(CommonFunc.PROJECTPATH) + ",Line:" + CommonFunc.GetLine(313) + ",fntCam終了,戻り値:true");
@@ -341,7 +341,7 @@ namespace EgBM
         }
 
         //Ethernetカメラの有効無効設定
-        private void SetEthetnetCam()
+        private void SetEthernetCam()
         {
             //EthernetCamの設定がある場合
             if (EGS.Cam_Select == (int)CamSelectKind.EthernetCamera)
@@ -844,7 +844,7 @@ namespace EgBM
         /// <summary>
         /// 動画設定のチェックします
         /// </summary>
-        private uint fnChackMovSettings()
+        private uint fnCheckMovSettings()
         {
             //Movie Length
             if (MovieFCS_Cycle.inMaxMovieLength < 1 || MovieFCS_Cycle.inMaxMovieLength > 300)
@@ -898,7 +898,7 @@ namespace EgBM
         /// <summary>
         /// 静止画設定のチェックします
         /// </summary>
-        private uint fnChackImgSettings()
+        private uint fnCheckImgSettings()
         {
             //FolderCapacity
             if (ImageFCS_Cycle.inFolderCapacity < 1 || MovieFCS_Cycle.inFolderCapacity > 16384)
@@ -1292,7 +1292,7 @@ namespace EgBM
             if (boEnableTimestamp || boEnablePlaceName)
             {
                 string st_timestamp = "";
-                string st_timename = "";
+                string st_placename = "";
 
                 if (boEnableTimestamp)
                 {
@@ -1301,12 +1301,12 @@ namespace EgBM
 
                 if (boEnablePlaceName)
                 {
-                    st_timename = stPlaceName;
+                    st_placename = stPlaceName;
                 }
 
                 // With only one of the two parts enabled, the string keeps a leading or trailing
                 // space.
-                string str_timestamp = st_timestamp + " " + st_timename;
+                string str_timestamp = st_timestamp + " " + st_placename;
                 // Text position and scale are relative to a 640x480 frame. At 1280x960 the text
                 // sits at (44, 44) with scale 1.4. Black is drawn 2 px lower-right first, and
                 // white is drawn over it as a shadow so the text stays readable on any background.
@@ -1387,7 +1387,7 @@ namespace EgBM
                     // which is about one second of video. The counter then restarts at 0.
                     if (inShutterCnt_Movie >= inCycleNum_Movie)
                     {
-                        Movei_fnSnapShot(MovieFCS_Cycle, inCycleNum_Movie, false);
+                        Movie_fnSnapShot(MovieFCS_Cycle, inCycleNum_Movie, false);
                         Interlocked.Exchange(ref inShutterCnt_Movie, 0);
 
                     }
@@ -1418,11 +1418,11 @@ namespace EgBM
                             // TirggerRecordingモード、かつ　保持すべきフレーム数に満たない場合は保持しているすべてのフレーム数をFileに書き出す予約処理を行う
                             if (Movie_FrameBuff.queue.Count >= (inMovie_TriggerLength * (int)doMovieFPS))
                             {
-                                Movei_fnSnapShot(MovieFCS_Trigger, (inMovie_TriggerLength * (int)doMovieFPS), true);
+                                Movie_fnSnapShot(MovieFCS_Trigger, (inMovie_TriggerLength * (int)doMovieFPS), true);
                             }
                             else
                             {
-                                Movei_fnSnapShot(MovieFCS_Trigger, (int)Movie_FrameBuff.queue.Count, true);
+                                Movie_fnSnapShot(MovieFCS_Trigger, (int)Movie_FrameBuff.queue.Count, true);
                             }
 
                             EGS.PrintLog((ushort)LogLevel.DEBUG, LogSave.INFO, "DBG", "Trigger SnapShot End");
@@ -1723,7 +1723,7 @@ namespace EgBM
                         if (img.Empty())
                         {
                             boCaptureFlg = false;
-                            EGS.SetErrorID(EdgeService.MODE_ALL, (uint)ErrBitID.CAM_DISCONECT_ERR);
+                            EGS.SetErrorID(EdgeService.MODE_ALL, (uint)ErrBitID.CAM_DISCONNECT_ERR);
                             EGS.PrintLog((ushort)LogLevel.ERROR, 0, "ERR", "カメラが切断されたため、映像の取得を中止しました。");
                             break;
                         }
@@ -1789,17 +1789,17 @@ namespace EgBM
         }
 
         static int lastMemory = 0;
-        static int fastMemory = 0;
+        static int firstMemory = 0;
         private void CheckMemory()
         {
             // Shifting right by 20 converts bytes to whole megabytes.
             int memorySize = (int)(Environment.WorkingSet >> 20);
-            if (fastMemory == 0)
+            if (firstMemory == 0)
             {
-                fastMemory = memorySize;
+                firstMemory = memorySize;
             }
 
-            string label = string.Format("初回{0}MB、現在{1}MB、前回差分{2}MB、初回からの差分{3}MB", fastMemory, memorySize, memorySize - lastMemory, memorySize - fastMemory);
+            string label = string.Format("初回{0}MB、現在{1}MB、前回差分{2}MB、初回からの差分{3}MB", firstMemory, memorySize, memorySize - lastMemory, memorySize - firstMemory);
             EGS.PrintLog((ushort)LogLevel.INFO, LogSave.Function_StartEnd, "INFO", label);
 
             lastMemory = memorySize;
@@ -1915,11 +1915,11 @@ namespace EgBM
         /// </summary>
         /// <param name="inRecordCnt"></param>
         /// <param name="boMode">false 分割書き込み</param>
-        private void Movei_fnSnapShot(Movie_FileCycleSave FCS, int inRecordCnt, Boolean boMode)
+        private void Movie_fnSnapShot(Movie_FileCycleSave FCS, int inRecordCnt, Boolean boMode)
         {
             try
             {
-                EGS.PrintLog((ushort)LogLevel.TotalDebug, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName(CommonFunc.PROJECTPATH) + ",Line:" + CommonFunc.GetLine(1752) + ",Movei_fnSnapShot開始,引数2:" + inRecordCnt + ",引数3:" + boMode);
+                EGS.PrintLog((ushort)LogLevel.TotalDebug, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName(CommonFunc.PROJECTPATH) + ",Line:" + CommonFunc.GetLine(1752) + ",Movie_fnSnapShot開始,引数2:" + inRecordCnt + ",引数3:" + boMode);
                 if (Movie_FrameBuff.fnExists_MemBuffItem(inRecordCnt))
                 {
                     // The frames are peeked, not dequeued, so the ring keeps them for later cycle
@@ -1942,7 +1942,7 @@ namespace EgBM
                 {
                     EGS.PrintLog((ushort)LogLevel.ERROR, LogSave.INFO, "ERR", "Not Data Frame Buffer. Peek RecordCnt[{0}], Que Count[{1}].", new string[] { inRecordCnt.ToString(), Movie_FrameBuff.queue.Count.ToString() });
                 }
-                EGS.PrintLog((ushort)LogLevel.TotalDebug, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName(CommonFunc.PROJECTPATH) + ",Line:" + CommonFunc.GetLine(1776) + ",Movei_fnSnapShot終了");
+                EGS.PrintLog((ushort)LogLevel.TotalDebug, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName(CommonFunc.PROJECTPATH) + ",Line:" + CommonFunc.GetLine(1776) + ",Movie_fnSnapShot終了");
             }
             catch (Exception ex)
             {

@@ -8,7 +8,7 @@ namespace EgBM
     /// <summary>
     /// Writes frames popped from SnapShotBuff into video files under stFolderPath, making room
     /// first by deleting files in name order. Writing and stopping are coordinated through
-    /// boThreadActive, boWriteNow and LockTest.
+    /// boThreadActive, boWriteNow and WriteLock.
     /// </summary>
     public class Movie_FileCycleSave
     {
@@ -42,7 +42,7 @@ namespace EgBM
         /// Serialises fnWriteData calls so only one of them opens, writes or releases fsVideo at a
         /// time. Stop takes it too before it releases fsVideo and clears the buffer.
         /// </summary>
-        private object LockTest = new object();
+        private object WriteLock = new object();
 
         //--------------------------------------------------------------------
 
@@ -114,7 +114,7 @@ namespace EgBM
                     while (boWriteNow)
                         System.Threading.Thread.Sleep(10);              //スレッド動作用保存処理のストップwhileで止まるのを待つ
 
-                    lock (LockTest)
+                    lock (WriteLock)
                     {
                         if (fsVideo != null)
                         {
@@ -285,7 +285,7 @@ namespace EgBM
                 OpenCvSharp.Mat SnapShotMat;
                 var size = new OpenCvSharp.Size(inWidth, inHeight);
 
-                lock (LockTest)
+                lock (WriteLock)
                 {
                     for (i = 0; i < inWriteNum; i++)
                     {

@@ -13,13 +13,13 @@ namespace EgBM
         bool IsStartF = false;
         private EdgeService ServiceBody;
         private Timer timer;
-        private Object RefleshLock = new Object();
+        private Object RefreshLock = new Object();
 
-        public ServiceLiveIndicatorTimer(EdgeService _body, double n)
+        public ServiceLiveIndicatorTimer(EdgeService _body, double interval)
         {
             ServiceBody = _body;
 
-            timer = new Timer(n);
+            timer = new Timer(interval);
             timer.Elapsed += OnTimedEvent;
         }
         private void OnTimedEvent(object source, ElapsedEventArgs e)
@@ -36,16 +36,16 @@ namespace EgBM
             finally
             {
                 // タイマーが停止した際に再度タイマー実行
-                lock (RefleshLock)
+                lock (RefreshLock)
                 {
                     if (IsStartF) { timer.Start(); }
                 }
             }
         }
 
-        public void RefleshStart()
+        public void RefreshStart()
         {
-            lock (RefleshLock)
+            lock (RefreshLock)
             {
                 if (IsStartF == false)
                 {
@@ -54,9 +54,9 @@ namespace EgBM
                 }
             }
         }
-        public void RefleshStop()
+        public void RefreshStop()
         {
-            lock (RefleshLock)
+            lock (RefreshLock)
             {
                 timer.Stop();
                 IsStartF = false;

@@ -43,8 +43,8 @@ namespace EgBM.Tests
             Assert.Equal(true, TestEnv.Tag("Save.Error"));
             Assert.Equal(0u, TestEnv.Tag("Live.ErrorID"));
 
-            egs.SetErrorID(CommonFunc.CameraID_MainThread, EgBMError.EGBMERR_CAMERARANGE);
-            Assert.Equal(EgBMError.EGBMERR_CAMERARANGE, TestEnv.Tag("Live.ErrorID"));
+            egs.SetErrorID(EdgeService.MODE_LIVE, EgBMError.EGBMERR_LIVE_SERVER_IP);
+            Assert.Equal(EgBMError.EGBMERR_LIVE_SERVER_IP, TestEnv.Tag("Live.ErrorID"));
             Assert.Equal(true, TestEnv.Tag("Live.Error"));
             Assert.Equal(CDefine.ERR_DIRPATH, TestEnv.Tag("Save.ErrorID"));
 
@@ -67,25 +67,25 @@ namespace EgBM.Tests
             uint start = egs.ServiceIndLive;
             var timer = new ServiceLiveIndicatorTimer(egs, 10);
 
-            timer.RefleshStart();
+            timer.RefreshStart();
             var watch = Stopwatch.StartNew();
             while (egs.ServiceIndLive < start + 2 && watch.ElapsedMilliseconds < 5000)
             {
                 Thread.Sleep(10);
             }
-            timer.RefleshStop();
+            timer.RefreshStop();
 
             Assert.True(egs.ServiceIndLive >= start + 2);
             Assert.Equal(true, TestEnv.Tag("Error"));
 
             egs.SetErrorID(EdgeService.MODE_ALL, 0);
-            timer.RefleshStart();
+            timer.RefreshStart();
             watch.Restart();
             while (egs.ServiceIndError && watch.ElapsedMilliseconds < 5000)
             {
                 Thread.Sleep(10);
             }
-            timer.RefleshStop();
+            timer.RefreshStop();
             Assert.Equal(false, TestEnv.Tag("Error"));
         }
     }
