@@ -1,5 +1,3 @@
-using System;
-
 namespace EgBM
 {
     public class App : System.Windows.Application

@@ -1,12 +1,10 @@
-using System.Security.Cryptography;
-
 namespace EgBM
 {
     /// <summary>
     /// Return and error codes as uint bit patterns. Most codes are small distinct values.
     /// ERR_TRY_CATCH is bit 16, so it does not overlap them.
     /// </summary>
-    public static class CDefine//リターン値のエラーコード定義d
+    public static class CDefine//リターン値のエラーコード定義
     {
         /// <summary>ret=0なら　正常終了</summary>
         public const uint SUCCESS = 0b00000000000000000000000000000000;    //0b00000000000000000000000000000000

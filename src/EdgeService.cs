@@ -857,12 +857,10 @@ namespace EgBM
         {
             // RValue holds defvalue on every early return and on exception. On those paths the
             // caller's cast must match defvalue's boxed type, not the tag type.
-            object RValue = new object();
+            object RValue = defvalue;
 
             try
             {
-                RValue = defvalue;
-
                 int iRet = 0;
                 String strValue = "";
                 object objValue = new object();

@@ -1,5 +1,4 @@
 using System;
-using OpenCvSharp; //バッファで使ってるプロパティMat
 using System.IO;
 
 namespace EgBM
@@ -44,7 +43,7 @@ namespace EgBM
 
         public void fnFileCycleSave_Start()
         {
-            try//try追加2024.08.30
+            try
             {
                 EGS.PrintLog(LogSave.DBG2, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(64) + ",fnFileCycleSave_Start開始");
                 if (!boThreadActive)
@@ -63,7 +62,7 @@ namespace EgBM
         }
         public void fnFileCycleSave_Stop()
         {
-            try//try追加2024.08.30
+            try
             {
                 EGS.PrintLog(LogSave.DBG2, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(88) + ",fnFileCycleSave_Stop開始");
                 if (boThreadActive)
@@ -82,7 +81,7 @@ namespace EgBM
         //--------------------------------------------------ファイル保存関数
         private string fnCreateFileName(ImageData imagedata)  //保存ファイル名作成
         {
-            try//try追加2024.08.30
+            try
             {
                 EGS.PrintLog(LogSave.DBG2, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(115) + ",fnCreateFileName開始");
                 string Name = "";
@@ -111,7 +110,7 @@ namespace EgBM
         }
         private bool isEmpty_FolderFreeSize(long inFileSize)
         { //容量　     　 MB
-            try//try追加2024.08.30
+            try
             {
                 EGS.PrintLog(LogSave.DBG2, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(150) + ",isEmpty_FolderFreeSize開始,引数1:" + inFileSize);
 
@@ -135,7 +134,7 @@ namespace EgBM
         }
         private long fnGetFolderSize(DirectoryInfo dirInfo)            //指定フォルダ内、フォルダを含んだサイズ
         {
-            try//try追加2024.08.30
+            try
             {
                 EGS.PrintLog(LogSave.DBG2, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(181) + ",fnGetFolderSize開始,引数1" + dirInfo);
 
@@ -163,7 +162,7 @@ namespace EgBM
         }
         private void fnFolderMalloc(long inFileSize)
         {
-            try//try追加2024.08.30
+            try
             {
                 EGS.PrintLog(LogSave.DBG2, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(214) + ",fnFolderMalloc開始,引数1" + inFileSize);
 
@@ -200,7 +199,7 @@ namespace EgBM
         }
         public void fnWriteData(int inWriteNum)
         {
-            try//try追加2024.08.30
+            try
             {
                 EGS.PrintLog(LogSave.DBG2, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(265) + ",fnWriteData開始,引数1" + inWriteNum);
 
@@ -217,7 +216,6 @@ namespace EgBM
                         ImageData data = SnapShotBuff.fnPopMemBuff_ImageData();
                         string strFilePath = fnCreateFileName(data);
                         data.img.SaveImage(strFilePath);
-                        data = null;
                     }
                 }
                 EGS.PrintLog(LogSave.DBG2, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine(289) + ",fnWriteData終了");

@@ -1,9 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.IO;
-using System.Runtime.CompilerServices;
 using System.Threading;
-using System.Windows;
 using System.Windows.Media;
 
 using System.Net;

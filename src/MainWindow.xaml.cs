@@ -1,14 +1,10 @@
 using System;
-using System.Collections.Concurrent;
 using System.Windows;
-using System.Timers;
 using System.Threading;
 using System.Threading.Tasks;
 using OpenCvSharp;
 
-using RTedge;
 using RTedge.EGDEFINE;
-using System.Windows.Controls;
 
 
 namespace EgBM
@@ -1012,7 +1008,7 @@ namespace EgBM
                 {
                     // A trigger clip longer than the configured maximum is refused, and Execute
                     // does nothing more for this rise.
-                    if ((long)EGS.Movie_TriggerLength > EGS.Cam_Reso_TriggerMaxSecond)
+                    if (EGS.Movie_TriggerLength > EGS.Cam_Reso_TriggerMaxSecond)
                     {
                         //  エラー
                         EGS.Save_ErrorID = (uint)ErrBitID.ILLEGAL_TRG_LEN_ERR;
@@ -1033,11 +1029,11 @@ namespace EgBM
                 {
                     // Frame skipping lowers the saved frame rate. With doFPS 25 and a skip of 4,
                     // every fifth frame is kept, so doMovieFPS is 25 / 5 = 5.
-                    doMovieFPS = (double)(doFPS / (inMovie_FrameSkip + 1));
+                    doMovieFPS = doFPS / (inMovie_FrameSkip + 1);
                 }
                 else
                 {
-                    doMovieFPS = (double)doFPS;
+                    doMovieFPS = doFPS;
                 }
 
                 EGS.PrintLog((ushort)LogLevel.DEBUG, LogSave.INFO, "DBG", "EXECUTE Start,inMovie_FrameSkip," + inMovie_FrameSkip + ",FPS," + doMovieFPS + ",TriggerBufferSize," + inMovie_TriggerOffset * (int)doMovieFPS);
@@ -1422,7 +1418,7 @@ namespace EgBM
                             }
                             else
                             {
-                                Movie_fnSnapShot(MovieFCS_Trigger, (int)Movie_FrameBuff.queue.Count, true);
+                                Movie_fnSnapShot(MovieFCS_Trigger, Movie_FrameBuff.queue.Count, true);
                             }
 
                             EGS.PrintLog((ushort)LogLevel.DEBUG, LogSave.INFO, "DBG", "Trigger SnapShot End");
@@ -1924,7 +1920,7 @@ namespace EgBM
                 {
                     // The frames are peeked, not dequeued, so the ring keeps them for later cycle
                     // and trigger clips.
-                    object[] peekObj = (object[])Movie_FrameBuff.fnPeekMemBuff(inRecordCnt);
+                    object[] peekObj = Movie_FrameBuff.fnPeekMemBuff(inRecordCnt);
                     // フレームバッファから書き出す数指定して取得する
                     // 取得した数が書き出す数と合っている場合のみファイルを出力する
                     if (FCS.SnapShotBuff.fnPushMemBuff(peekObj))
@@ -1962,7 +1958,7 @@ namespace EgBM
                 EGS.PrintLog((ushort)LogLevel.TotalDebug, LogSave.Function_StartEnd, "DBG", "ファイル名:" + CommonFunc.GetFileName(CommonFunc.PROJECTPATH) + ",Line:" + CommonFunc.GetLine(1794) + ",Image_fnSnapShot開始,引数2:" + inRecordCnt);
                 if (Image_FrameBuff.fnExists_MemBuffItem(inRecordCnt))
                 {
-                    object[] peekObj = (object[])Image_FrameBuff.fnPeekMemBuff(inRecordCnt);
+                    object[] peekObj = Image_FrameBuff.fnPeekMemBuff(inRecordCnt);
                     // フレームバッファから書き出す数指定して取得する
                     // 取得した数が書き出す数と合っている場合のみファイルを出力する
                     if (FCS.SnapShotBuff.fnPushMemBuff(peekObj))

@@ -1,7 +1,6 @@
 using OpenCvSharp;
 using System;
 using System.IO;
-using System.Security.Cryptography;
 
 namespace EgBM
 {
