@@ -994,7 +994,7 @@ namespace EgBM
             Cam_Name = (string)GetPropertyOne(RTedge.EGDEFINE.egTagDataType.TAG_STRING, "Cam.Name", "", 256);
 
             // The default of 2 equals SaveMode_Cycle_Trigger.
-            Cam_Mode = (sbyte)GetPropertyOne(RTedge.EGDEFINE.egTagDataType.TAG_SINT8, "Cam.Mode", (sbyte)0x02, 0);
+            Cam_Mode = (sbyte)GetPropertyOne(RTedge.EGDEFINE.egTagDataType.TAG_SINT8, "Cam.Mode", (sbyte)SaveMode_Cycle_Trigger, 0);
 
             EnableCamName = (bool)GetPropertyOne(RTedge.EGDEFINE.egTagDataType.TAG_BOOLEAN, "EnableCamName", true, 0);
             EnableTimestamp = (bool)GetPropertyOne(RTedge.EGDEFINE.egTagDataType.TAG_BOOLEAN, "EnableTimestamp", true, 0);
